@@ -1,7 +1,5 @@
 using UnityEngine;
 
-public enum EstadoCristal { Dormido, Activo, Completado }
-
 /// <summary>
 /// Cristal que "nace" cuando la luz de la Semilla lo carga hasta el
 /// umbral; se ilumina y brilla.

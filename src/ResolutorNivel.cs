@@ -67,9 +67,9 @@ public class ResolutorNivel : MonoBehaviour
 
         cristal.MarcarActivo();
 
-        // Completion counts any state other than Inactivo. For an empty list All is true, so the
+        // Completion counts any state other than Dormido. For an empty list All is true, so the
         // first activation completes it.
-        if (_cristales.All(c => c.Estado != Cristal.EstadoPuzzle.Inactivo))
+        if (_cristales.All(c => c.Estado != EstadoCristal.Dormido))
             CompletarNivel();
     }
 
@@ -77,7 +77,7 @@ public class ResolutorNivel : MonoBehaviour
     {
         for (int i = 0; i < _cristales.Count; i++)
         {
-            if (_cristales[i].Estado == Cristal.EstadoPuzzle.Inactivo)
+            if (_cristales[i].Estado == EstadoCristal.Dormido)
                 return _cristales[i].indiceOrden;
         }
         // With nothing left inactive, no indiceOrden matches and the press fails.

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Semilla de luz con Rigidbody2D: se carga con cualquier luz y se va apagando
-/// sin ella. Encendida, los faroles dormidos (Cristal en Inactivo) de su
+/// sin ella. Encendida, los faroles dormidos (Cristal en Dormido) de su
 /// constelación la atraen, y al llegar a radioEntrega de uno le entrega la luz.
 /// El brillo hijo sigue a la luz restante.
 /// </summary>
@@ -58,7 +58,7 @@ public class SemillaDeLuz : MonoBehaviour
 
         foreach (var cristal in constelacion.cristales)
         {
-            if (cristal == null || cristal.Estado != Cristal.EstadoPuzzle.Inactivo) continue;
+            if (cristal == null || cristal.Estado != EstadoCristal.Dormido) continue;
             Vector2 hacia = (Vector2)cristal.transform.position - _rb.position;
             float dist = hacia.magnitude;
             // The minimum distance avoids dividing by nearly zero when the seed sits on the
@@ -96,7 +96,7 @@ public class SemillaDeLuz : MonoBehaviour
         if (!Encendida || constelacion == null || constelacion.cristales == null) return;
         foreach (var cristal in constelacion.cristales)
         {
-            if (cristal == null || cristal.Estado != Cristal.EstadoPuzzle.Inactivo) continue;
+            if (cristal == null || cristal.Estado != EstadoCristal.Dormido) continue;
             if (Vector2.Distance(cristal.transform.position, transform.position) <= radioEntrega)
             {
                 constelacion.IntentarActivar(cristal);
