@@ -107,7 +107,8 @@ public class Cristal : MonoBehaviour
                 UtilGrayBox.CambiarColor(_material, ColorActivo * pulso * brilloActivo);
                 break;
             case EstadoCristal.Completado:
-                UtilGrayBox.CambiarColor(_material, ColorCompletado * brilloCompletado);
+                // The finale's cascade (CoreografiaFinal) pulses completed crystals too.
+                UtilGrayBox.CambiarColor(_material, Color.Lerp(ColorCompletado * brilloCompletado, ColorActivo, _pulsoPista));
                 break;
         }
     }

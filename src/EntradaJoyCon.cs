@@ -330,6 +330,7 @@ public class EntradaJoyCon : MonoBehaviour
             DeflexionApuntado = d.sqrMagnitude > 0.01f ? d.normalized : Vector2.zero;
             ActualizarConcentracion(mouse.rightButton.isPressed ? 1f : 0f);
         }
+        else HazActivo = false;   // sin ninguna entrada la linterna se apaga
 
         // With no keyboard the wind keeps its previous values; it does not reset.
         if (kb == null) return;
