@@ -8,7 +8,6 @@ namespace UnityEngine.InputSystem
     public static class InputSystem
     {
         static readonly List<InputDevice> _dispositivos = new List<InputDevice>();
-        public static IReadOnlyList<InputDevice> devices => _dispositivos;
 
         public static T AddDevice<T>() where T : InputDevice, new()
         {
@@ -49,10 +48,9 @@ namespace UnityEngine.InputSystem
 
     public class ButtonControl : AxisControl
     {
-        int _framePulsado = -1, _frameSoltado = -1;
+        int _framePulsado = -1;
         public bool isPressed => _valor >= 0.5f;
         public bool wasPressedThisFrame => isPressed && _framePulsado == Time.frameCount;
-        public bool wasReleasedThisFrame => !isPressed && _frameSoltado == Time.frameCount;
 
         public override void Poner(float valor)
         {
@@ -60,7 +58,6 @@ namespace UnityEngine.InputSystem
             _valor = valor;
             // El cambio se ve en el frame siguiente, el primero que lo lee.
             if (!antes && isPressed) _framePulsado = Time.frameCount + 1;
-            if (antes && !isPressed) _frameSoltado = Time.frameCount + 1;
         }
         public void Pulsar() => Poner(1f);
         public void Soltar() => Poner(0f);
@@ -129,7 +126,6 @@ namespace UnityEngine.InputSystem
         public float VelocidadBaja { get; private set; }
         public float VelocidadAlta { get; private set; }
         public void SetMotorSpeeds(float lowFrequency, float highFrequency) { VelocidadBaja = lowFrequency; VelocidadAlta = highFrequency; }
-        public void ResetHaptics() => SetMotorSpeeds(0f, 0f);
     }
 
     public class Touchscreen : InputDevice

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> _oyentes = new List<UnityAction>();
         public void AddListener(UnityAction call) => _oyentes.Add(call);
         public void RemoveListener(UnityAction call) => _oyentes.Remove(call);
-        public void RemoveAllListeners() => _oyentes.Clear();
         public void Invoke() { foreach (UnityAction a in _oyentes.ToArray()) a(); }
     }
 }
@@ -25,8 +24,6 @@ namespace UnityEngine
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
@@ -40,9 +37,8 @@ namespace UnityEngine
             {
                 var s = GetComponent<UI.CanvasScaler>();
                 if (s == null || s.uiScaleMode != UI.CanvasScaler.ScaleMode.ScaleWithScreenSize) return 1f;
-                // Con matchWidthOrHeight 0 manda el ancho; con 1, el alto (media logarítmica entre ambos).
-                float lw = (float)System.Math.Log2(Screen.width / s.referenceResolution.x), lh = (float)System.Math.Log2(Screen.height / s.referenceResolution.y);
-                return Mathf.Pow(2f, lw + (lh - lw) * s.matchWidthOrHeight);
+                // Con matchWidthOrHeight 0 (el de Unity por defecto) manda el ancho.
+                return Screen.width / s.referenceResolution.x;
             }
         }
     }
@@ -50,8 +46,6 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class RectTransform : Transform
@@ -121,7 +115,6 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => (RectTransform)transform;
     }
 
@@ -140,18 +133,13 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
-        public float lineSpacing { get; set; } = 1f;
     }
 
-    public class Shadow : Behaviour
+    public class Outline : Behaviour
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
     }
-
-    public class Outline : Shadow { }
 
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : Behaviour
@@ -159,7 +147,6 @@ namespace UnityEngine.UI
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-        public float matchWidthOrHeight { get; set; }
     }
 
     [RequireComponent(typeof(Canvas))]

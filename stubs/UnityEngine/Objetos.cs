@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public virtual string name { get => _nombre; set => _nombre = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id;
 
         static bool EsNulo(Object o) => ReferenceEquals(o, null) || o._destruido;
         public static bool operator ==(Object a, Object b) => EsNulo(a) ? EsNulo(b) : !EsNulo(b) && ReferenceEquals(a, b);
@@ -32,7 +31,6 @@ namespace UnityEngine
 
         public static void Destroy(Object o) => Motor.Destruir(o, 0f);
         public static void Destroy(Object o, float t) => Motor.Destruir(o, t);
-        public static void DestroyImmediate(Object o) => Motor.DestruirYa(o);
         public static void DontDestroyOnLoad(Object o)
         {
             GameObject go = o is Component c ? c.gameObject : o as GameObject;
@@ -169,7 +167,6 @@ namespace UnityEngine
                     Motor.Mensaje(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => _habilitado && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -177,7 +174,6 @@ namespace UnityEngine
         internal bool _iniciado;
         public Coroutine StartCoroutine(IEnumerator rutina) => Motor.IniciarCorrutina(this, rutina);
         public void StopCoroutine(Coroutine c) { if (c != null) c._parada = true; }
-        public void StopAllCoroutines() => Motor.PararCorrutinas(this);
     }
 
     public class ScriptableObject : Object
@@ -235,7 +231,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => _posLocal; set => _posLocal = value; }
         public Quaternion localRotation { get => _rotLocal; set => _rotLocal = value; }
         public Vector3 localScale { get => _escalaLocal; set => _escalaLocal = value; }
-        public Vector3 localEulerAngles { get => _rotLocal.eulerAngles; set => _rotLocal = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -289,8 +284,6 @@ namespace UnityEngine
             if (activoAntes != gameObject.activeInHierarchy) Motor.CambioDeActividad(gameObject, activoAntes);
         }
         public void SetAsFirstSibling() { if (_padre == null) return; _padre._hijos.Remove(this); _padre._hijos.Insert(0, this); }
-        public void SetAsLastSibling() { if (_padre == null) return; _padre._hijos.Remove(this); _padre._hijos.Add(this); }
-        public int GetSiblingIndex() => _padre == null ? 0 : _padre._hijos.IndexOf(this);
 
         public Transform Find(string ruta)
         {
@@ -321,13 +314,10 @@ namespace UnityEngine
         public int order { get; set; }
     }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)]
     public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
 }

@@ -72,7 +72,6 @@ namespace UnityEngine
     {
         public static void Log(object mensaje) => Console.WriteLine(mensaje);
         public static void LogWarning(object mensaje) => Console.WriteLine("Aviso: " + mensaje);
-        public static void LogError(object mensaje) => Console.Error.WriteLine("Error: " + mensaje);
     }
 
     public class AudioClip : Object
@@ -107,7 +106,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public bool isPlaying => _sonando && clip != null && (loop || Time.unscaledTime - _inicio < clip.length / Mathf.Max(0.01f, pitch));
 
         /// <summary>Clips lanzados con PlayOneShot, con su volumen (no es API de Unity).</summary>
@@ -126,7 +124,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         public int buildIndex { get; }
         public Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager

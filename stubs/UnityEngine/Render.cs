@@ -47,7 +47,6 @@ namespace UnityEngine
 
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
 
     public class Texture2D : Object
     {
@@ -55,7 +54,6 @@ namespace UnityEngine
         public int width { get; }
         public int height { get; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
@@ -63,13 +61,11 @@ namespace UnityEngine
             _pixeles = new Color[width * height];
         }
         public void SetPixels(Color[] colors) => Array.Copy(colors, _pixeles, Math.Min(colors.Length, _pixeles.Length));
-        public Color GetPixel(int x, int y) => _pixeles[y * width + x];
         public void Apply() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
@@ -79,7 +75,7 @@ namespace UnityEngine
 
         /// <summary>El pivote llega normalizado (0..1), como en Unity.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+            => new Sprite { rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
     }
 
     public class Mesh : Object
@@ -105,14 +101,12 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh ??= new Mesh(); set => sharedMesh = value; }
     }
 
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public int sortingOrder { get; set; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
@@ -172,7 +166,6 @@ namespace UnityEngine
     }
 
     public enum ForceMode2D { Force, Impulse }
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 
     public static class Physics2D
     {
@@ -185,36 +178,32 @@ namespace UnityEngine
         Vector2 _fuerza;
         float _par;
         public bool simulated { get; set; } = true;
-        public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
-        public float mass { get; set; } = 1f;
         public float gravityScale { get; set; } = 1f;
         public float linearDamping { get; set; }
         public float angularDamping { get; set; } = 0.05f;
         public Vector2 linearVelocity { get; set; }
-        public Vector2 velocity { get => linearVelocity; set => linearVelocity = value; }
         public float angularVelocity { get; set; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public float rotation => transform.eulerAngles.z;
 
         public void WakeUp() { }
         public void AddForce(Vector2 fuerza, ForceMode2D modo = ForceMode2D.Force)
         {
-            if (modo == ForceMode2D.Impulse) linearVelocity += fuerza / mass;
+            if (modo == ForceMode2D.Impulse) linearVelocity += fuerza;
             else _fuerza += fuerza;
         }
         public void AddTorque(float par, ForceMode2D modo = ForceMode2D.Force)
         {
-            // Inercia de un disco unidad de esa masa; la velocidad angular va en grados/s.
-            if (modo == ForceMode2D.Impulse) angularVelocity += par / (0.5f * mass) * Mathf.Rad2Deg;
+            // Masa 1 e inercia de un disco unidad; la velocidad angular va en grados/s.
+            if (modo == ForceMode2D.Impulse) angularVelocity += par / 0.5f * Mathf.Rad2Deg;
             else _par += par;
         }
 
         internal void Integrar(float dt)
         {
-            if (!simulated || bodyType != RigidbodyType2D.Dynamic) { _fuerza = Vector2.zero; _par = 0f; return; }
-            linearVelocity += (Physics2D.gravity * gravityScale + _fuerza / mass) * dt;
+            if (!simulated) { _fuerza = Vector2.zero; _par = 0f; return; }
+            linearVelocity += (Physics2D.gravity * gravityScale + _fuerza) * dt;
             linearVelocity *= 1f / (1f + linearDamping * dt);
-            angularVelocity += _par / (0.5f * mass) * Mathf.Rad2Deg * dt;
+            angularVelocity += _par / 0.5f * Mathf.Rad2Deg * dt;
             angularVelocity *= 1f / (1f + angularDamping * dt);
             position += linearVelocity * dt;
             transform.rotation = Quaternion.Euler(0f, 0f, transform.eulerAngles.z + angularVelocity * dt);
