@@ -1,12 +1,11 @@
 // Stand-in of the Joy-Con controllers for the tests and the example; not the game's code.
-using System.Collections.Generic;
 using System.IO;
 using HidSharp;
 using UnityEngine;
 
 /// <summary>
-/// Un Joy-Con simulado (vendor 0x057E, producto 0x2006 izquierdo / 0x2007 derecho). Recuerda los
-/// subcomandos recibidos y, una vez pedido el modo 0x30, su flujo entrega un informe 0x30 cada 15 ms
+/// Un Joy-Con simulado (vendor 0x057E, producto 0x2006 izquierdo / 0x2007 derecho). Atiende los
+/// subcomandos de la IMU y del modo de informe y, una vez pedido el modo 0x30, su flujo entrega un informe 0x30 cada 15 ms
 /// de <c>Time.realtimeSinceStartup</c> con los botones y el giro que fija el test.
 /// </summary>
 public sealed class JoyConSimulado : HidDevice
@@ -24,8 +23,6 @@ public sealed class JoyConSimulado : HidDevice
     /// z alabeo (+ hacia la derecha). Se codifica en las tres muestras del giroscopio.
     /// </summary>
     public Vector3 GiroGradosPorSegundo { get; set; }
-    /// <summary>Subcomandos recibidos en informes de salida 0x01, en orden: (id, primer argumento).</summary>
-    public List<(byte Id, byte Argumento)> Subcomandos { get; } = new List<(byte, byte)>();
     public bool ImuActivada { get; private set; }
     /// <summary>Modo de informe pedido con el subcomando 0x03 (0 = ninguno desde que se abrió).</summary>
     public byte ModoInforme { get; private set; }
@@ -60,7 +57,6 @@ public sealed class JoyConSimulado : HidDevice
 
     internal void RecibirSubcomando(byte id, byte argumento)
     {
-        Subcomandos.Add((id, argumento));
         if (id == 0x40) ImuActivada = argumento != 0;
         if (id == 0x03 && argumento != ModoInforme)
         {
