@@ -301,7 +301,7 @@ public class ComportamientoLumi : MonoBehaviour
 
     private bool EsBloqueoMovimiento(Vector2 p)
     {
-        return Obstaculo.PuntoBloqueado(p, margenSeguridadMovimiento) || ZonaSusto.PuntoEnZarza(p, margenEvasionZarza)
+        return Obstaculo.PuntoBloqueado(p, margenSeguridadMovimiento) || ZonaSusto.PuntoEnZarza(p, margenSeguridadMovimiento)
             || CampoNiebla.PuntoBloqueado(p) || Destructible.PuntoBloqueado(p);
     }
 

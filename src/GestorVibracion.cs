@@ -21,9 +21,11 @@ public static class GestorVibracion
     public static void Vibracion(float baja, float alta, float duracion)
     {
         if (!Asegurar()) return;
-        _bajaPulso = baja;
-        _altaPulso = alta;
-        _finPulso = Time.unscaledTime + duracion;
+        // A pulse still running is neither cut short nor weakened: each motor keeps the stronger value.
+        bool enCurso = Time.unscaledTime < _finPulso;
+        _bajaPulso = enCurso ? Mathf.Max(_bajaPulso, baja) : baja;
+        _altaPulso = enCurso ? Mathf.Max(_altaPulso, alta) : alta;
+        _finPulso = Mathf.Max(_finPulso, Time.unscaledTime + duracion);
         Aplicar();
     }
 

@@ -95,7 +95,7 @@ public class PruebasInterfazYEntrada : Escena
         Assert.Equal(1, llegadas);
         Assert.True(flor.GetComponent<SpriteRenderer>().color.a > 0.5f);
         Assert.True(flor.GetComponent<Light2D>().intensity > 1.1f);
-        Assert.Equal((0.3f, 0.45f), (mando.VelocidadBaja, mando.VelocidadAlta));
+        Assert.Equal((0.3f, 0.5f), (mando.VelocidadBaja, mando.VelocidadAlta));   // la flor y la celebración, el mayor de cada motor
         Assert.Contains(Disparos(), d => d.clip.name == "AcordeFlor");
         Assert.Contains("Nivel1", SistemaGuardado.Datos.nivelesCompletados);
         Assert.NotNull(GameObject.Find("Bailarina_01"));
@@ -307,15 +307,17 @@ public class PruebasInterfazYEntrada : Escena
         for (int i = 1; i < nota.frequency / 2; i++) if ((datos[i - 1] < 0f) != (datos[i] < 0f)) cruces++;
         Assert.InRange(cruces / (2f * 0.5f), 783.99f * 0.99f, 783.99f * 1.01f);   // Sol5, grado 3
 
+        // Un puff que rompe una puerta: el crujido (0.6, 0.3 durante 0.25 s) no lo corta el pulso del puff.
+        var puerta = Crear("Puerta", new Vector2(1f, 0f), typeof(Destructible)).GetComponent<Destructible>();
         Gamepad mando = InputSystem.AddDevice<Gamepad>();
         mando.rightStick.Poner(new Vector2(1f, 0f));
         Motor.Paso();
         mando.rightStick.Poner(Vector2.zero);
         Assert.Contains(Disparos(), d => d.clip.name == "Puff");
-        Assert.Equal((0.35f, 0.1f), (mando.VelocidadBaja, mando.VelocidadAlta));
-        Segundos(0.05f);
-        Assert.Equal(0.35f, mando.VelocidadBaja);
-        Segundos(0.1f);
+        Assert.True(puerta.Rota);
+        Segundos(0.15f);
+        Assert.Equal((0.6f, 0.3f), (mando.VelocidadBaja, mando.VelocidadAlta));
+        Segundos(0.15f);
         Assert.Equal((0f, 0f), (mando.VelocidadBaja, mando.VelocidadAlta));
 
         Segundos(1f);

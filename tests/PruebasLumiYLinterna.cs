@@ -119,6 +119,18 @@ public class PruebasLumiYLinterna : Escena
     }
 
     [Fact]
+    public void LumiRodeaLaZarzaHastaLaLuzSinPincharseNiQuedarseQuieta()
+    {
+        HazDeLuz haz = Linterna(new Vector2(4f, 0f));
+        Crear("Zarza", Vector2.zero, g => g.GetComponent<ZonaSusto>().radio = 1.2f, typeof(ZonaSusto));
+        ComportamientoLumi lumi = CrearLumi(new Vector2(-6f, 0f));
+
+        Segundos(8f);
+        Assert.Equal(0, Sonidos("Pinchazo"));
+        Cerca(haz.PuntoFoco, lumi.transform.position, 0.05f);
+    }
+
+    [Fact]
     public void LumiAtrapadaMuestraElAvisoYPideSocorro()
     {
         ComportamientoLumi lumi = CrearLumi(new Vector2(2f, 1f), l => l.intervaloSocorro = 1f);

@@ -223,16 +223,20 @@ public class PruebasVientoYNiebla : Escena
         Crear("Entrada", Vector2.zero, typeof(EntradaJoyCon));
         Crear("Haz", Vector2.zero, typeof(HazDeLuz));
         var lumi = LumiQuieta(Vector2.zero);
-        Apuntar(new Vector2(MediaPantalla * 0.98f, 0f), new Vector2(5f, 0f));
+        // El jugador empuja el ratón contra el borde derecho en cada frame.
+        void Empujar(float segundos)
+        {
+            for (int i = 0; i < segundos * 60f; i++) { Apuntar(new Vector2(MediaPantalla * 0.98f, 0f), new Vector2(5f, 0f)); Motor.Paso(); }
+        }
 
-        Segundos(4f);
+        Empujar(4f);
         Assert.Equal(7.4f, camara.position.x, 0.01f);   // holguraLumi
         Time.timeScale = 0f;
         lumi.transform.position = new Vector3(15f, 0f, 0f);
-        Segundos(1f);
+        Empujar(1f);
         Assert.Equal(7.4f, camara.position.x, 0.01f);
         Time.timeScale = 1f;
-        Segundos(3f);
+        Empujar(3f);
         Assert.Equal(20f - MediaPantalla - 0.1f, camara.position.x, 0.01f);   // borde del nivel
         Assert.Equal(0f, camara.position.y);
     }

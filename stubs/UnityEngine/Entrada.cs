@@ -65,9 +65,17 @@ namespace UnityEngine.InputSystem
 
     public class Vector2Control : InputControl
     {
-        Vector2 _valor;
-        public Vector2 ReadValue() => _valor;
-        public void Poner(Vector2 valor) => _valor = valor;
+        protected Vector2 _valor;
+        public virtual Vector2 ReadValue() => _valor;
+        public virtual void Poner(Vector2 valor) => _valor = valor;
+    }
+
+    // Movimiento de un solo frame: lo puesto se lee en el frame siguiente y después vuelve a cero.
+    public class DeltaControl : Vector2Control
+    {
+        int _frame = -1;
+        public override Vector2 ReadValue() => _frame == Time.frameCount ? _valor : Vector2.zero;
+        public override void Poner(Vector2 valor) { _valor = valor; _frame = Time.frameCount + 1; }
     }
 
     public class StickControl : Vector2Control { }
@@ -104,7 +112,7 @@ namespace UnityEngine.InputSystem
         internal override void Quitar() { if (current == this) current = null; }
 
         public Vector2Control position { get; } = new Vector2Control();
-        public Vector2Control delta { get; } = new Vector2Control();
+        public DeltaControl delta { get; } = new DeltaControl();
         public ButtonControl leftButton { get; } = new ButtonControl();
         public ButtonControl rightButton { get; } = new ButtonControl();
     }
