@@ -154,8 +154,11 @@ public class ComportamientoLumi : MonoBehaviour
                 _velocidad = Vector2.MoveTowards(_velocidad, deseada, aceleracion * Time.deltaTime);
                 Vector2 siguiente = pos + _velocidad * Time.deltaTime;
                 // The move is rejected whole rather than slid along the obstacle; zeroing the
-                // velocity lets it build again next frame toward the newer waypoint.
-                if (!esquivarObstaculos || (!EsBloqueoMovimiento(siguiente) && EnPantalla(siguiente)))
+                // velocity lets it build again next frame toward the newer waypoint. Already inside
+                // the safety margin (a drift took her there), only real contact refuses the move,
+                // so she can leave instead of freezing.
+                float margen = EsBloqueoMovimiento(pos, margenSeguridadMovimiento) ? 0f : margenSeguridadMovimiento;
+                if (!esquivarObstaculos || (!EsBloqueoMovimiento(siguiente, margen) && EnPantalla(siguiente)))
                     transform.position = siguiente;
                 else
                     _velocidad = Vector2.zero;
@@ -299,9 +302,9 @@ public class ComportamientoLumi : MonoBehaviour
             || CampoNiebla.PuntoBloqueado(p) || Destructible.PuntoBloqueado(p);
     }
 
-    private bool EsBloqueoMovimiento(Vector2 p)
+    private bool EsBloqueoMovimiento(Vector2 p, float margen)
     {
-        return Obstaculo.PuntoBloqueado(p, margenSeguridadMovimiento) || ZonaSusto.PuntoEnZarza(p, margenSeguridadMovimiento)
+        return Obstaculo.PuntoBloqueado(p, margen) || ZonaSusto.PuntoEnZarza(p, margen)
             || CampoNiebla.PuntoBloqueado(p) || Destructible.PuntoBloqueado(p);
     }
 

@@ -66,6 +66,12 @@ public class LightRevealable : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        // The fallback material is this fragment's own: it goes with it.
+        if (_material != null) Destroy(_material);
+    }
+
     private void Update()
     {
         // Funde hacia la opacidad revelada mientras llega luz y hacia la oculta si no.

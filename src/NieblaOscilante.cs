@@ -147,6 +147,7 @@ public class NieblaOscilante : MonoBehaviour
     IEnumerator OndaDeDisolucion()
     {
         var circulos = new List<CirculoNiebla>(_circulos);
+        circulos.RemoveAll(c => c == null); // destroyed before the wave: no fog left to drain
         // Sorted by the absolute world X, so the wave starts at the world's x = 0, not at the
         // centre of the fog.
         circulos.Sort((a, b) => Mathf.Abs(a.transform.position.x).CompareTo(Mathf.Abs(b.transform.position.x)));
@@ -166,9 +167,10 @@ public class NieblaOscilante : MonoBehaviour
             quedaNiebla = false;
             for (int i = 0; i < circulos.Count; i++)
             {
-                // Circles that are destroyed or whose delay i × escalonOnda has not yet elapsed
-                // keep the loop alive; a destroyed one keeps it alive forever.
-                if (circulos[i] == null || t < i * escalonOnda) { quedaNiebla = true; continue; }
+                // A circle destroyed during the wave holds no fog; one whose delay i × escalonOnda
+                // has not yet elapsed keeps the loop alive.
+                if (circulos[i] == null) continue;
+                if (t < i * escalonOnda) { quedaNiebla = true; continue; }
                 if (circulos[i].Densidad <= 0f)
                 {
                     // Already-empty circles still get a zero sustain call each frame.

@@ -87,6 +87,9 @@ public class RejillaNavegacion
         int a0x, a0y, gx, gy;
         Celda(inicio, out a0x, out a0y);
         Celda(destino, out gx, out gy);
+        // A start in a blocked cell (Lumi drifted into a margin) expands no neighbour: it moves to
+        // the nearest free cell too, so she can find her way out.
+        if (BloqueadaCelda(a0x, a0y)) LibreMasCercana(a0x, a0y, out a0x, out a0y);
         bool metaReubicada = false;
         if (BloqueadaCelda(gx, gy))
         {

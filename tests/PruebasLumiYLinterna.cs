@@ -124,10 +124,13 @@ public class PruebasLumiYLinterna : Escena
         HazDeLuz haz = Linterna(new Vector2(4f, 0f));
         Crear("Zarza", Vector2.zero, g => g.GetComponent<ZonaSusto>().radio = 1.2f, typeof(ZonaSusto));
         ComportamientoLumi lumi = CrearLumi(new Vector2(-6f, 0f));
+        // Otra pegada a la zarza, dentro de ambos márgenes (como tras derivar en reposo), también sale.
+        ComportamientoLumi pegada = CrearLumi(new Vector2(-1.25f, 0f));
 
         Segundos(8f);
         Assert.Equal(0, Sonidos("Pinchazo"));
         Cerca(haz.PuntoFoco, lumi.transform.position, 0.05f);
+        Cerca(haz.PuntoFoco, pegada.transform.position, 0.05f);
     }
 
     [Fact]
