@@ -35,7 +35,7 @@ public class CamaraVertical : MonoBehaviour
         _cam = GetComponent<Camera>();
         MedirNivel();
         ComportamientoLumi lumi = FindFirstObjectByType<ComportamientoLumi>();
-        // TASK-048: arrancar ENCUADRADO sobre Lumi (dentro de los límites del nivel).
+        // Arrancar ENCUADRADO sobre Lumi (dentro de los límites del nivel).
         float yInicial = lumi != null ? lumi.transform.position.y : transform.position.y;
         // X is fixed to the level centre, and the starting Y is clamped just like every later one.
         transform.position = new Vector3(_centroX, AcotarY(yInicial), transform.position.z);
@@ -52,7 +52,7 @@ public class CamaraVertical : MonoBehaviour
             // sprite's; the sprite still gives the centre.
             if (mitadAltoNivel <= 0f) mitadAltoNivel = sr.bounds.extents.y;
             _centroY = sr.bounds.center.y;
-            _centroX = sr.bounds.center.x;   // TASK-048: cámara fija en la X del nivel
+            _centroX = sr.bounds.center.x;   // cámara fija en la X del nivel
         }
         else if (mitadAltoNivel <= 0f)
         {

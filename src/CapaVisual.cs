@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Asigna la capa visual de un objeto (TASK-031) SIN tocar a mano cada sortingOrder: desplaza TODOS los
+/// Asigna la capa visual de un objeto SIN tocar a mano cada sortingOrder: desplaza TODOS los
 /// SpriteRenderer del objeto (incluidos los hijos inactivos) en la misma cantidad, de forma que el MAYOR de
 /// ellos quede en <c>capa</c>. El orden relativo entre ellos se conserva como desempate interno.
 /// </summary>

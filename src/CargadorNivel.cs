@@ -3,7 +3,7 @@ using System.Collections;
 
 /// <summary>
 /// Aplica un LevelDefinition a la escena actual: orden del resolutor, velocidad de Lumi, configuración de la
-/// linterna y del viento, y la pista inicial (TASK-028). Engancha en la escena del nivel un GameObject con este
+/// linterna y del viento, y la pista inicial. Engancha en la escena del nivel un GameObject con este
 /// script y arrastra el .asset correspondiente.
 /// </summary>
 public class CargadorNivel : MonoBehaviour

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Danza de celebración al llegar Lumi a la flor (TASK-033, TASK-034): suena la melodía final, vibra el mando
+/// Danza de celebración al llegar Lumi a la flor: suena la melodía final, vibra el mando
 /// y brotan de la flor las luciérnagas rescatadas, que bailan en corro y ascienden en espiral hasta un techo.
-/// TASK-034: solo bailan las luciérnagas guardadas con el prefijo de esta escena
+/// Solo bailan las luciérnagas guardadas con el prefijo de esta escena
 /// (SistemaGuardado.LuciernagasConPrefijo).
 /// </summary>
 public class CelebracionLuciernagas : MonoBehaviour
@@ -44,7 +44,7 @@ public class CelebracionLuciernagas : MonoBehaviour
         _tiempo = 0f;
         FlorHogar flor = FindFirstObjectByType<FlorHogar>();
         _centro = flor != null ? flor.transform.position : transform.position;
-        // TASK-034: una bailarina por cada luciérnaga guardada con el prefijo de esta escena.
+        // Una bailarina por cada luciérnaga guardada con el prefijo de esta escena.
         int n = SistemaGuardado.LuciernagasConPrefijo(gameObject.scene.name);
         // When n is 0, no dancer is created, but the melody and the vibration still play.
         _bailarinas = new Transform[n];
@@ -55,7 +55,7 @@ public class CelebracionLuciernagas : MonoBehaviour
             b.transform.position = _centro;
             b.transform.localScale = Vector3.one * 0.55f;
             SpriteRenderer sr = b.AddComponent<SpriteRenderer>();
-            sr.sortingOrder = 6; // v3 (TASK-030): por debajo de Lumi
+            sr.sortingOrder = 6; // por debajo de Lumi
             sr.color = Tintes[i % Tintes.Length];
             if (fotogramas != null && fotogramas.Length > 0)
             {
