@@ -51,13 +51,13 @@ public class AranaGuardiana : MonoBehaviour
         if (offObj.magnitude > radioTerritorio) objetivo = _centro + offObj.normalized * radioTerritorio;
 
         Vector2 pos = transform.position;
-        Vector2 desired = objetivo - pos;
-        float dist = desired.magnitude;
-        Vector2 velDesead = dist > 0.01f ? (desired / dist) * velocidad : Vector2.zero;
+        Vector2 haciaObjetivo = objetivo - pos;
+        float dist = haciaObjetivo.magnitude;
+        Vector2 velDeseada = dist > 0.01f ? (haciaObjetivo / dist) * velocidad : Vector2.zero;
         // Speed scales linearly down inside distanciaFrenada: half the distance gives half the
         // speed.
-        if (dist < distanciaFrenada) velDesead *= dist / distanciaFrenada;   // frenada al llegar
-        _vel = Vector2.MoveTowards(_vel, velDesead, suavizado * Time.deltaTime);
+        if (dist < distanciaFrenada) velDeseada *= dist / distanciaFrenada;   // frenada al llegar
+        _vel = Vector2.MoveTowards(_vel, velDeseada, suavizado * Time.deltaTime);
         pos += _vel * Time.deltaTime;
 
         // Nunca sale de su red: se reacota tras integrar.

@@ -71,12 +71,12 @@ public class CamaraVertical : MonoBehaviour
     float AcotarY(float y)
     {
         float alturaCam = _cam.orthographicSize;
-        // Despite the names, limiteAlto is the lowest allowed Y and limiteBajo the highest. For
-        // example, centre 0, half-height 9.5 and orthographic size 5 give a range of -4.5 to 4.5.
-        float limiteAlto = _centroY - mitadAltoNivel + alturaCam;
-        float limiteBajo = _centroY + mitadAltoNivel - alturaCam;
-        if (limiteAlto > limiteBajo) return _centroY; // nivel más corto que el encuadre: sin scroll
-        return Mathf.Clamp(y, limiteAlto, limiteBajo);
+        // For example, centre 0, half-height 9.5 and orthographic size 5 give a range of -4.5 to
+        // 4.5.
+        float limiteBajo = _centroY - mitadAltoNivel + alturaCam;
+        float limiteAlto = _centroY + mitadAltoNivel - alturaCam;
+        if (limiteBajo > limiteAlto) return _centroY; // nivel más corto que el encuadre: sin scroll
+        return Mathf.Clamp(y, limiteBajo, limiteAlto);
     }
 
     void Start()

@@ -199,20 +199,20 @@ public class EntradaJoyCon : MonoBehaviour
         LeerBotonesJoyCon(izq, der);
 
         // --- Apuntado de la linterna por GIROSCOPIO (grados, cabeceo negado) ---
-        float ix = izq.Guinada, ipy = izq.Cabeceo;
-        if (Mathf.Abs(ix) < zonaMuertaGiro) ix = 0f;
-        if (Mathf.Abs(ipy) < zonaMuertaGiro) ipy = 0f;
+        float guinadaIzq = izq.Guinada, cabeceoIzq = izq.Cabeceo;
+        if (Mathf.Abs(guinadaIzq) < zonaMuertaGiro) guinadaIzq = 0f;
+        if (Mathf.Abs(cabeceoIzq) < zonaMuertaGiro) cabeceoIzq = 0f;
         // Pitch is negated so tilting up moves the light up; with rangoInclinacionHaz 18, 9° of
         // yaw gives x = 0.5 and anything past 18° saturates at ±1.
-        ApuntadoNormalizado = new Vector2(Mathf.Clamp(ix / rangoInclinacionHaz, -1f, 1f), Mathf.Clamp(-ipy / rangoInclinacionHaz, -1f, 1f));
+        ApuntadoNormalizado = new Vector2(Mathf.Clamp(guinadaIzq / rangoInclinacionHaz, -1f, 1f), Mathf.Clamp(-cabeceoIzq / rangoInclinacionHaz, -1f, 1f));
         HazActivo = true;
         ActualizarConcentracion(izq.Pulsado(JoyConPC.Boton.ZL) ? 1f : 0f);
 
         // --- Apuntado del viento por el GIROSCOPIO del mando derecho ---
-        float dx = der.Guinada, dpy = der.Cabeceo;
-        if (Mathf.Abs(dx) < zonaMuertaGiro) dx = 0f;
-        if (Mathf.Abs(dpy) < zonaMuertaGiro) dpy = 0f;
-        Vector2 objetivoViento = new Vector2(Mathf.Clamp(dx / rangoInclinacionHaz, -1f, 1f), Mathf.Clamp(-dpy / rangoInclinacionHaz, -1f, 1f));
+        float guinadaDer = der.Guinada, cabeceoDer = der.Cabeceo;
+        if (Mathf.Abs(guinadaDer) < zonaMuertaGiro) guinadaDer = 0f;
+        if (Mathf.Abs(cabeceoDer) < zonaMuertaGiro) cabeceoDer = 0f;
+        Vector2 objetivoViento = new Vector2(Mathf.Clamp(guinadaDer / rangoInclinacionHaz, -1f, 1f), Mathf.Clamp(-cabeceoDer / rangoInclinacionHaz, -1f, 1f));
         ApuntadoViento = SuavizarApuntado(ApuntadoViento, objetivoViento);
 
         // --- Brisa / sustain por movimiento del mando derecho (manotazo) ---
@@ -296,18 +296,18 @@ public class EntradaJoyCon : MonoBehaviour
         Brisa = gp.rightTrigger.ReadValue();
         Vector2 vientoDeflexion = AplicarZonaMuerta(gp.rightStick.ReadValue());
         DeflexionViento = vientoDeflexion;
-        float mag2 = vientoDeflexion.magnitude;
+        float magViento = vientoDeflexion.magnitude;
         Vector2 nuevoViento = ApuntadoViento + vientoDeflexion * velocidadApuntadoViento * SistemaGuardado.Ajustes.sensibilidadViento * Time.deltaTime;
         ApuntadoViento = new Vector2(Mathf.Clamp(nuevoViento.x, -1f, 1f), Mathf.Clamp(nuevoViento.y, -1f, 1f));
-        SustainActivo = mag2 > umbralSustainPalanca;
+        SustainActivo = magViento > umbralSustainPalanca;
 
         // The 0.2 margin prevents a mostly vertical push from flipping the wind direction.
         if (Mathf.Abs(vientoDeflexion.x) > 0.2f) DireccionViento = Mathf.Sign(vientoDeflexion.x);
 
         // Flick con el joystick derecho: puff
-        if (Time.deltaTime > 0f && (mag2 - _magnitudVientoPrevia) / Time.deltaTime > umbralFlick && mag2 > 0.7f)
+        if (Time.deltaTime > 0f && (magViento - _magnitudVientoPrevia) / Time.deltaTime > umbralFlick && magViento > 0.7f)
             LanzarPuff();
-        _magnitudVientoPrevia = mag2;
+        _magnitudVientoPrevia = magViento;
         return true;
     }
 

@@ -59,12 +59,12 @@ public class LineasDeGrafo : MonoBehaviour
             if (a == null || b == null) continue;
 
             // The segment grows only when both ends are awake; if either sleeps, it shrinks back.
-            bool aActivo = a.Estado != EstadoCristal.Dormido && b.Estado != EstadoCristal.Dormido;
+            bool ambosActivos = a.Estado != EstadoCristal.Dormido && b.Estado != EstadoCristal.Dormido;
             float d = Vector2.Distance(a.transform.position, b.transform.position);
             // Constant world speed: at 9 units/s over a 4.5-unit segment, progress rises 2 per
             // second, tracing it in 0.5 s. Segments with near-zero length jump straight to full.
             float avance = d > 0.01f ? (velocidadTrazo / d) * Time.deltaTime : 1f;
-            _progreso[i] = Mathf.MoveTowards(_progreso[i], aActivo ? 1f : 0f, avance);
+            _progreso[i] = Mathf.MoveTowards(_progreso[i], ambosActivos ? 1f : 0f, avance);
 
             ActualizarSegmento(i, a.transform.position, b.transform.position);
         }

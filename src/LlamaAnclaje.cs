@@ -122,13 +122,13 @@ public class LlamaAnclaje : MonoBehaviour
         // Mientras el sensor se carga bajo la luz, con Lumi cerca y sin el
         // guardián encima (sin RequiereLumiCerca basta la luz), la llama sigue
         // la Exposicion01.
-        float amansado = (!_sensor.Activado && _sensor.IluminadoAhora &&
+        float porCarga = (!_sensor.Activado && _sensor.IluminadoAhora &&
             (_anclaje == null || (_anclaje.LumiCerca && !_anclaje.GuardianEncima)))
             ? Mathf.Lerp(0.35f, 1f, _sensor.Exposicion01)
             : 0f;
         // The flash can light the flame even after the sensor is active, when the charge term is
         // 0.
-        float a = Mathf.Max(amansado, _flare);
+        float a = Mathf.Max(porCarga, _flare);
         // Changes at 6 per second, so a full 0-to-1 change takes about 0.17 s.
         _intensidad = Mathf.MoveTowards(_intensidad, a, Time.deltaTime * 6f);
 

@@ -30,8 +30,8 @@ public class ModoCine : MonoBehaviour
         if (!Activo) return;
 
         // En cine la cámara NO está pegada a Lumi: la sigue con un suavizado exponencial.
-        var cam0 = Camera.main;
-        if (cam0 == null) return;
+        var cam = Camera.main;
+        if (cam == null) return;
         if (_lumi == null)
         {
             var c = FindFirstObjectByType<ComportamientoLumi>();
@@ -40,15 +40,15 @@ public class ModoCine : MonoBehaviour
         }
         // Camera half-width is subtracted so the view edge never passes the level edge; 75.85
         // matches the fallback half-width in SeguirCamara.
-        float limite = 75.85f - cam0.orthographicSize * cam0.aspect - 0.1f;
+        float limite = 75.85f - cam.orthographicSize * cam.aspect - 0.1f;
         float x = Mathf.Clamp(_lumi.position.x, -limite, limite);
         float y = seguirVertical
             ? Mathf.Clamp(_lumi.position.y * 0.45f, -1.2f, 1.2f) : 0f;
-        Vector3 objetivo = new Vector3(x, y, cam0.transform.position.z);
+        Vector3 objetivo = new Vector3(x, y, cam.transform.position.z);
         // The factor 1 - e^(-k·dt) makes smoothing frame-rate independent; at suavizado 2.2 and dt
         // 1/60 about 3.6% of the gap closes per frame.
-        cam0.transform.position = Vector3.Lerp(
-            cam0.transform.position, objetivo, 1f - Mathf.Exp(-suavizado * Time.deltaTime));
+        cam.transform.position = Vector3.Lerp(
+            cam.transform.position, objetivo, 1f - Mathf.Exp(-suavizado * Time.deltaTime));
     }
 
     public void Alternar()

@@ -63,9 +63,9 @@ public class PolenDelHaz : MonoBehaviour
     {
         // Nace en cualquier punto dentro del 80 % del radio actual del haz.
         float R = _haz != null ? _haz.RadioActual : 1.5f;
-        float area = R * 0.8f;
+        float radioNacimiento = R * 0.8f;
         // Uniform over the disc of 80% of the radius, leaving room before the 92% cull.
-        _motas[i].transform.localPosition = (Vector3)(Random.insideUnitCircle * area);
+        _motas[i].transform.localPosition = (Vector3)(Random.insideUnitCircle * radioNacimiento);
         // The added upward term of 40% of the speed makes motes drift upward on average.
         _velocidad[i] = Random.insideUnitCircle * velocidadMaxima + Vector2.up * (velocidadMaxima * 0.4f);
         _vidaTotal[i] = Random.Range(vidaMinima, vidaMaxima);
@@ -77,9 +77,9 @@ public class PolenDelHaz : MonoBehaviour
     {
         if (_motas == null) return;
         float R = _haz != null ? _haz.RadioActual : 1.5f;
-        bool haz = _haz == null || _haz.Encendido;
+        bool encendido = _haz == null || _haz.Encendido;
         // The fade takes 0.25 s when the beam switches, rather than popping.
-        _alfaHaz = Mathf.MoveTowards(_alfaHaz, haz ? 1f : 0f, Time.deltaTime * 4f);
+        _alfaHaz = Mathf.MoveTowards(_alfaHaz, encendido ? 1f : 0f, Time.deltaTime * 4f);
         for (int i = 0; i < cantidad; i++)
         {
             _vida[i] -= Time.deltaTime;

@@ -11,7 +11,7 @@ public class RejillaNavegacion
     private float _cell;
     private int _cols, _rows;
     private Vector2 _origen;          // centro de la celda (0,0)
-    private bool[] _bloq;             // celda bloqueada (card(x,y) = _bloq[y*_cols + x])
+    private bool[] _bloq;             // celda bloqueada (celda (x,y) = _bloq[y*_cols + x])
 
     /// <summary>Construye la geometría de la rejilla sobre el rectángulo centrado en <c>centro</c>
     /// con semiancho <c>halfW</c> y semialtura <c>halfH</c>; las celdas bloqueadas las da el
@@ -84,12 +84,12 @@ public class RejillaNavegacion
     {
         if (_bloq == null) return null;
         // Celda del destino: si cae en bloqueado, reubicar a la libre más cercana (no-walkable)
-        int a0x, a0y, gx, gy;
-        Celda(inicio, out a0x, out a0y);
+        int inicioX, inicioY, gx, gy;
+        Celda(inicio, out inicioX, out inicioY);
         Celda(destino, out gx, out gy);
         // A start in a blocked cell (Lumi drifted into a margin) expands no neighbour: it moves to
         // the nearest free cell too, so she can find her way out.
-        if (BloqueadaCelda(a0x, a0y)) LibreMasCercana(a0x, a0y, out a0x, out a0y);
+        if (BloqueadaCelda(inicioX, inicioY)) LibreMasCercana(inicioX, inicioY, out inicioX, out inicioY);
         bool metaReubicada = false;
         if (BloqueadaCelda(gx, gy))
         {
@@ -102,8 +102,8 @@ public class RejillaNavegacion
         // squared.
         for (int i = 0; i < total; i++) { _g[i] = float.MaxValue; _f[i] = float.MaxValue; _padre[i] = -1; _cerrado[i] = false; _enAbierto[i] = false; }
         _abierto.Clear();
-        int inicioI = a0y * _cols + a0x, metaI = gy * _cols + gx;
-        _g[inicioI] = 0f; _f[inicioI] = Heuristica(a0x, a0y, gx, gy);
+        int inicioI = inicioY * _cols + inicioX, metaI = gy * _cols + gx;
+        _g[inicioI] = 0f; _f[inicioI] = Heuristica(inicioX, inicioY, gx, gy);
         _enAbierto[inicioI] = true; _abierto.Add(inicioI);
 
         while (_abierto.Count > 0)
@@ -158,10 +158,10 @@ public class RejillaNavegacion
     // devuelve false y deja (gx,gy), así `Ruta()` cae a null.
     private bool LibreMasCercana(int gx, int gy, out int outX, out int outY)
     {
-        int r_max = Mathf.Max(_cols, _rows);
+        int rMax = Mathf.Max(_cols, _rows);
         // The ring limit covers the whole grid from any cell; scanning row by row means the first
         // free cell found on a ring breaks ties towards the lower row.
-        for (int r = 1; r < r_max; r++)
+        for (int r = 1; r < rMax; r++)
         {
             for (int dy = -r; dy <= r; dy++)
             {

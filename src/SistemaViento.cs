@@ -94,11 +94,11 @@ public class SistemaViento : MonoBehaviour
             // Brisa scales the drain, so half the trigger drains half as much, e.g. 1.0 * 0.5 *
             // 0.02 = 0.01 density in one frame.
             float drenajeEste = drenajeBrisa * entrada.Brisa * Time.deltaTime;
-            List<CirculoNiebla> brisa = CirculoNiebla.Instancias;
-            for (int i = 0; i < brisa.Count; i++)
+            List<CirculoNiebla> circulos = CirculoNiebla.Instancias;
+            for (int i = 0; i < circulos.Count; i++)
             {
-                if (Vector2.Distance(PosicionViento, brisa[i].transform.position) <= radioBrisa)
-                    brisa[i].RecibirSustain(drenajeEste);
+                if (Vector2.Distance(PosicionViento, circulos[i].transform.position) <= radioBrisa)
+                    circulos[i].RecibirSustain(drenajeEste);
             }
             // Rumble strength wobbles between 0.6 and 1.0 of its base, seven radians per second.
             float vibrar = 0.8f + 0.2f * Mathf.Sin(Time.time * 7f);
@@ -146,24 +146,24 @@ public class SistemaViento : MonoBehaviour
 
     void AplicarVientoADestructibles(System.Action<Destructible> efecto)
     {
-        List<Destructible> items = Destructible.Instancias;
+        List<Destructible> destructibles = Destructible.Instancias;
         // Walks backwards because a destructible hit by the effect may leave the list while it is
         // being iterated.
-        for (int i = items.Count - 1; i >= 0; i--)
+        for (int i = destructibles.Count - 1; i >= 0; i--)
         {
-            if (Vector2.Distance(PosicionViento, items[i].transform.position)
-                <= radioAccion + items[i].radioBloqueo * 0.5f)
-                efecto.Invoke(items[i]);
+            if (Vector2.Distance(PosicionViento, destructibles[i].transform.position)
+                <= radioAccion + destructibles[i].radioBloqueo * 0.5f)
+                efecto.Invoke(destructibles[i]);
         }
     }
 
     void AplicarVientoCercano(System.Action<CirculoNiebla> efecto)
     {
-        List<CirculoNiebla> campos = CirculoNiebla.Instancias;
-        for (int i = 0; i < campos.Count; i++)
+        List<CirculoNiebla> circulos = CirculoNiebla.Instancias;
+        for (int i = 0; i < circulos.Count; i++)
         {
-            if (Vector2.Distance(PosicionViento, campos[i].transform.position) <= radioAccion)
-                efecto.Invoke(campos[i]);
+            if (Vector2.Distance(PosicionViento, circulos[i].transform.position) <= radioAccion)
+                efecto.Invoke(circulos[i]);
         }
     }
 }
