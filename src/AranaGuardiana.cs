@@ -29,8 +29,8 @@ public class AranaGuardiana : MonoBehaviour
     {
         // The centre is fixed once at Start; moving the web afterwards does not move the
         // territory.
-        _centro = centroTerritorio != null ? (Vector2)centroTerritorio.position
-                : (transform.parent != null ? (Vector2)transform.parent.position : (Vector2)transform.position);
+        _centro = centroTerritorio != null ? centroTerritorio.position
+                : (transform.parent != null ? transform.parent.position : transform.position);
     }
 
     private void Update()
@@ -44,7 +44,7 @@ public class AranaGuardiana : MonoBehaviour
         }
 
         // Objetivo = Lumi acotada al propio territorio (no se sigue más lejos que su red).
-        Vector2 objetivo = (Vector2)_lumi.transform.position;
+        Vector2 objetivo = _lumi.transform.position;
         Vector2 offObj = objetivo - _centro;
         // Clamping the target keeps the spider waiting at the border nearest Lumi instead of
         // chasing outside it.

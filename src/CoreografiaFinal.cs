@@ -111,7 +111,7 @@ public class CoreografiaFinal : MonoBehaviour
         Vector3 posObjetivo = posBase;
         if (flor != null)
         {
-            Vector2 hacia = (Vector2)flor.transform.position - (Vector2)posBase;
+            Vector2 hacia = flor.transform.position - posBase;
             if (hacia.magnitude > 0.01f)
             {
                 // The drift is capped at derivaHaciaFlor and never passes the flower. Example:

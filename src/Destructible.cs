@@ -95,9 +95,6 @@ public class Destructible : MonoBehaviour
         if (conVibracion)
         {
             GestorVibracion.Vibracion(0.25f, 0.08f, 0.12f);
-        }
-        if (conVibracion)
-        {
             GestorAudio.GolpeSordo();
         }
         _temblor = StartCoroutine(AnimacionTemblor());

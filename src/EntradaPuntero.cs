@@ -58,7 +58,6 @@ public static class EntradaPuntero
         // The depth is the camera's distance to the z = 0 plane, so the point lands on that plane;
         // this assumes a camera looking along +z.
         Vector3 pantalla = new Vector3(Posicion.x, Posicion.y, -cam.transform.position.z);
-        Vector3 wp = cam.ScreenToWorldPoint(pantalla);
-        return new Vector2(wp.x, wp.y);
+        return cam.ScreenToWorldPoint(pantalla);
     }
 }

@@ -32,8 +32,7 @@ public class EstallidoNiebla : MonoBehaviour
         }
         GameObject go = new GameObject("EstallidoNiebla");
         go.transform.position = posicion;
-        EstallidoNiebla e = go.AddComponent<EstallidoNiebla>();
-        e.Inicializar(radio, color, spriteMota, cantidad);
+        go.AddComponent<EstallidoNiebla>().Inicializar(radio, color, spriteMota, cantidad);
     }
 
     private void Inicializar(float radio, Color color, Sprite spriteMota, int cantidad)

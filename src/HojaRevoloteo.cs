@@ -27,8 +27,7 @@ public class HojaRevoloteo : MonoBehaviour
         go.transform.position = posicion;
         // The scale is set before the component is added and is not changed afterwards.
         go.transform.localScale = Vector3.one * escala;
-        HojaRevoloteo h = go.AddComponent<HojaRevoloteo>();
-        h.Inicializar(sprite, tinte, impulso);
+        go.AddComponent<HojaRevoloteo>().Inicializar(sprite, tinte, impulso);
     }
 
     private SpriteRenderer _sr;

@@ -35,7 +35,7 @@ public class HojasAlSoplar : MonoBehaviour
     private void Start()
     {
         // Circles are collected once here; circles spawned later are never tracked.
-        CampoNiebla[] campos = Object.FindObjectsByType<CampoNiebla>(FindObjectsSortMode.None);
+        CampoNiebla[] campos = FindObjectsByType<CampoNiebla>(FindObjectsSortMode.None);
         foreach (CampoNiebla campo in campos)
         {
             if (campo.apagaFlores)

@@ -76,7 +76,7 @@ public class LuciernagaPerdida : MonoBehaviour
                 _bob += Time.deltaTime;
                 Vector2 punto = (Vector2)flor.position +
                                 new Vector2(0f, Mathf.Sin(_bob * 4f) * 0.15f);
-                Vector2 pos = Vector2.MoveTowards((Vector2)transform.position, punto,
+                Vector2 pos = Vector2.MoveTowards(transform.position, punto,
                     velocidadVuelo * Time.deltaTime);
                 transform.position = new Vector3(pos.x, pos.y, transform.position.z);
                 // The 0.1 margin keeps a bobbing target from stopping the switch to orbit.

@@ -156,7 +156,7 @@ public class Obstaculo : MonoBehaviour
             Matrix4x4 prev = Gizmos.matrix;
             Gizmos.matrix = Matrix4x4.TRS(transform.position,
                 Quaternion.Euler(0f, 0f, transform.eulerAngles.z), Vector3.one);
-            Gizmos.DrawWireCube(Vector3.zero, (Vector3)tamano);
+            Gizmos.DrawWireCube(Vector3.zero, tamano);
             Gizmos.matrix = prev;
         }
     }

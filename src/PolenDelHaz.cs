@@ -65,7 +65,7 @@ public class PolenDelHaz : MonoBehaviour
         float R = _haz != null ? _haz.RadioActual : 1.5f;
         float radioNacimiento = R * 0.8f;
         // Uniform over the disc of 80% of the radius, leaving room before the 92% cull.
-        _motas[i].transform.localPosition = (Vector3)(Random.insideUnitCircle * radioNacimiento);
+        _motas[i].transform.localPosition = Random.insideUnitCircle * radioNacimiento;
         // The added upward term of 40% of the speed makes motes drift upward on average.
         _velocidad[i] = Random.insideUnitCircle * velocidadMaxima + Vector2.up * (velocidadMaxima * 0.4f);
         _vidaTotal[i] = Random.Range(vidaMinima, vidaMaxima);

@@ -55,7 +55,7 @@ public class RescateLuciernagas : MonoBehaviour
         // Sorting by world x gives the left-to-right order of the puffs.
         circulos.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
 
-        float lanzadas = 0f;
+        int lanzadas = 0;
         float t = 0f;
         while (t < duracionDisolucion)
         {
@@ -65,7 +65,7 @@ public class RescateLuciernagas : MonoBehaviour
             int activarHasta = Mathf.Min(circulos.Count, Mathf.FloorToInt(t / 0.12f) + 1);
             while (lanzadas < activarHasta)
             {
-                var c = circulos[(int)lanzadas];
+                var c = circulos[lanzadas];
                 EstallidoNiebla.Lanzar(c.transform.position, c.radio, vapor.colorNiebla, spriteEstallido, 9);
                 lanzadas++;
             }
